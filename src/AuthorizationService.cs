@@ -94,6 +94,9 @@ namespace GalreTra
 
                 responseCode = str.Substring(responseCodeIndex + 1);
 
+                if (responseCode.IndexOf(")") == -1)
+                    return "Unknown error";
+
                 responseCode = responseCode.Substring(0, responseCode.IndexOf(")"));
 
 
@@ -101,7 +104,13 @@ namespace GalreTra
                 return responseCode;
             }
 
+            if (responseCodeIndex + 13 > str.Length)
+                return "Unknown error";
+
             responseCode = str.Substring(responseCodeIndex + 13);
+
+            if (responseCode.IndexOf("\"") == -1)
+                return "Unknown error";
 
             responseCode = responseCode.Substring(0, responseCode.IndexOf("\""));
 
@@ -135,7 +144,7 @@ namespace GalreTra
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(endPoint);
                 request.Method = "POST";
-                request.Accept = "application / json; q = 1.0, */*; q=0.1";
+                request.Accept = "application/json; q=1.0, */*; q=0.1";
 
                 string postData = "profit=" + profit;
                 postData = postData + "&symbol=" + symbol;
@@ -183,7 +192,7 @@ namespace GalreTra
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(endPoint);
                 request.Method = "POST";
-                request.Accept = "application / json; q = 1.0, */*; q=0.1";
+                request.Accept = "application/json; q=1.0, */*; q=0.1";
 
                 string postData = "symbol=" + symbol;
                 byte[] byteArray = Encoding.ASCII.GetBytes(postData);
