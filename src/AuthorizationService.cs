@@ -152,19 +152,19 @@ namespace GalreTra
 
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.ContentLength = byteArray.Length;
-                using (System.IO.Stream dataStream = request.GetRequestStream())
+                using (Stream dataStream = request.GetRequestStream())
                 {
                     dataStream.Write(byteArray, 0, byteArray.Length);
                 }
-                HttpWebResponse httpResponse = (HttpWebResponse)request.GetResponse();
-                using (StreamReader streamReader = new System.IO.StreamReader(httpResponse.GetResponseStream()))
+                WebResponse httpResponse = request.GetResponse();
+                using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream()))
                 {
                     strResponseValue = streamReader.ReadLine();
                 }
             }
             catch (Exception ex)
             {
-                if (ex is System.InvalidOperationException)
+                if (ex is InvalidOperationException)
                 {
                     return ex.Message;
                 }
@@ -199,19 +199,19 @@ namespace GalreTra
 
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.ContentLength = byteArray.Length;
-                using (System.IO.Stream dataStream = request.GetRequestStream())
+                using (Stream dataStream = request.GetRequestStream())
                 {
                     dataStream.Write(byteArray, 0, byteArray.Length);
                 }
-                HttpWebResponse httpResponse = (HttpWebResponse)request.GetResponse();
-                using (StreamReader streamReader = new System.IO.StreamReader(httpResponse.GetResponseStream()))
+                WebResponse httpResponse = request.GetResponse();
+                using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream()))
                 {
                     strResponseValue = streamReader.ReadLine();
                 }
             }
             catch (Exception ex)
             {
-                if (ex is System.InvalidOperationException)
+                if (ex is InvalidOperationException)
                 {
                     return ex.Message;
                 }
